@@ -91,6 +91,7 @@ namespace HDF5_Simple_Writer
                 HDF.PInvoke.H5F.libver_t.LATEST, HDF.PInvoke.H5F.libver_t.LATEST);
 
             long fileId = HDF.PInvoke.H5F.create(fileName, HDF.PInvoke.H5F.ACC_TRUNC, HDF.PInvoke.H5P.DEFAULT, fileAccessTemplate);
+            HDF.PInvoke.H5P.close(fileAccessTemplate);
             // SWMR write mode starts here, before the group is created, so the group is created
             // with SWMR active.
             HDF.PInvoke.H5F.start_swmr_write(fileId);

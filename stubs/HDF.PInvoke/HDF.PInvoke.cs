@@ -58,6 +58,9 @@ namespace HDF.PInvoke
 
         [DllImport(H5Library.Name, EntryPoint = "H5Pset_libver_bounds")]
         public static extern int set_libver_bounds(long plist, H5F.libver_t low, H5F.libver_t high);
+
+        [DllImport(H5Library.Name, EntryPoint = "H5Pclose")]
+        public static extern int close(long plist);
     }
 
     public static class H5G
