@@ -59,7 +59,7 @@ namespace HDF5_Simple_Writer
             
             // Passing 0 for memory space, file space and transfer properties means the whole
             // dataset is written from a buffer laid out as the in-memory array.
-            long write = HDF.PInvoke.H5D.write(datasetId, HDF.PInvoke.H5T.NATIVE_DOUBLE, 0, 0, 0, handle.AddrOfPinnedObject());
+            HDF.PInvoke.H5D.write(datasetId, HDF.PInvoke.H5T.NATIVE_DOUBLE, 0, 0, 0, handle.AddrOfPinnedObject());
 
             // When crash is set, the handle stays pinned and the dataset, dataspace, group and
             // file are left open, so the file is not closed cleanly.
