@@ -57,9 +57,9 @@ namespace HDF5_Simple_Writer
             // is valid only until the handle is freed.
             GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
             
-            // Passing 0 for memory space, file space and transfer properties means the whole
+            // ALL for memory and file space and DEFAULT transfer properties mean the whole
             // dataset is written from a buffer laid out as the in-memory array.
-            HDF.PInvoke.H5D.write(datasetId, HDF.PInvoke.H5T.NATIVE_DOUBLE, 0, 0, 0, handle.AddrOfPinnedObject());
+            HDF.PInvoke.H5D.write(datasetId, HDF.PInvoke.H5T.NATIVE_DOUBLE, HDF.PInvoke.H5S.ALL, HDF.PInvoke.H5S.ALL, HDF.PInvoke.H5P.DEFAULT, handle.AddrOfPinnedObject());
 
             // When crash is set, the handle stays pinned and the dataset, dataspace, group and
             // file are left open, so the file is not closed cleanly.

@@ -81,6 +81,8 @@ namespace HDF.PInvoke
 
     public static class H5S
     {
+        public const long ALL = 0;
+
         [DllImport(H5Library.Name, EntryPoint = "H5Screate_simple")]
         public static extern long create_simple(int rank, ulong[] dims, ulong[] maxdims);
 
